@@ -172,7 +172,7 @@ namespace blocksum_tool
 			string file_name = FormatBestFileName(new string(stat_data.best_replay_name));
 
 			replay_data = this.LoadReplayHeader(file_name);
-			CheckReplayHeader(replay_data, true);
+			if(!CheckReplayHeader(replay_data, true)) return;
 
 			//POSTデータ作成
 			web_client = new System.Net.WebClient();

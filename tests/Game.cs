@@ -22,13 +22,13 @@ namespace blocksum_tool.Tests
 			("checkBoxDisableBG", 248, true), ("checkBoxDisableNet", 252, true), ("checkBoxLoadBGM", 256, false),
 			("checkBoxDisableVsync", 260, true) };
 		public const string Replay = "replay/system/best_ABC.dat";
-		public readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		readonly string home = Environment.CurrentDirectory;
 
 		public Game()
 		{
-			Directory.CreateDirectory(Path.Combine(Dir, "replay/system"));
-			Environment.CurrentDirectory = Dir;
+			Directory.CreateDirectory(Path.Combine(dir, "replay/system"));
+			Environment.CurrentDirectory = dir;
 		}
 		/// <summary>
 		/// 264 bytes of ASCII-range filler (a zero after the version chars, as the game writes),
@@ -44,9 +44,10 @@ namespace blocksum_tool.Tests
 			return config;
 		}
 		/// <summary>
-		/// stat.dat (key 255, replay name "ABC") and the best replay, the score with the given key.
+		/// stat.dat (key 255, replay name "ABC") and the best replay, with a new seed; its key is the
+		/// score XOR 255 unless it is not authentic.
 		/// </summary>
-		public void Write(int score = 1000, uint replayKey = 1000 ^ 255, int slowRate = 8192, int isSend = 0)
+		public void Write(int score = 1000, bool authentic = true, int slowRate = 8192, int isSend = 0)
 		{
 			var stat = new BinaryWriter(File.Create("stat.dat"));
 			stat.Write(255u); stat.Write(score); stat.Write("ABC".PadRight(16, '\0').ToCharArray());
@@ -54,14 +55,14 @@ namespace blocksum_tool.Tests
 			stat.Close();
 			var replay = new BinaryWriter(File.Create(Replay));
 			replay.Write("RPLY\x06\0\0\0ABC\0\0\x01\0\x08".ToCharArray()); replay.Write(score);
-			replay.Write(Environment.TickCount); replay.Write(replayKey);
+			replay.Write(Guid.NewGuid().GetHashCode()); replay.Write(authentic ? score ^ 255 : score);
 			replay.Write(9); replay.Write(3); replay.Write(5); replay.Write(slowRate);
 			replay.Close();
 		}
 		public void Dispose()
 		{
 			Environment.CurrentDirectory = home;
-			Directory.Delete(Dir, true);
+			Directory.Delete(dir, true);
 		}
 	}
 
@@ -83,8 +84,8 @@ namespace blocksum_tool.Tests
 				if (box == null) return;
 				Texts.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
 				string answer = this.answers.Count > 0 ? this.answers.Dequeue() : "OK";
-				var buttons = box.Controls.OfType<Button>();
-				(buttons.FirstOrDefault(b => b.Text.Replace("&", "") == answer) ?? buttons.First(b => b.Text.Replace("&", "") == "No")).PerformClick();
+				var buttons = box.Controls.OfType<Button>().ToDictionary(b => b.Text.Replace("&", ""));
+				(buttons.ContainsKey(answer) ? buttons[answer] : buttons["No"]).PerformClick();
 			};
 			timer.Start();
 		}

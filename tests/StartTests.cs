@@ -37,7 +37,7 @@ namespace blocksum_tool.Tests
 		{
 			using (var game = new Game()) {
 				System.IO.File.WriteAllBytes("config.dat", Game.Config());
-				game.Write(replayKey: state == "bad key" ? 1000u : 1000 ^ 255, slowRate: state == "too slow" ? 8193 : 8192, isSend: state == "sent" ? 1 : 0);
+				game.Write(authentic: state != "bad key", slowRate: state == "too slow" ? 8193 : 8192, isSend: state == "sent" ? 1 : 0);
 				if (state == "no stat") System.IO.File.Delete("stat.dat");
 				using (var boxes = new Boxes())
 				using (var form = FormExtensions.Open()) {
