@@ -5,10 +5,11 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
+using blocksum_tool;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace blocksum_tool.Tests
+namespace Tool.Tests
 {
 	/// <summary>
 	/// A temp game folder made the working folder, with the files the game leaves in the layouts

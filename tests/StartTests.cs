@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
-namespace blocksum_tool.Tests
+namespace Tool.Tests
 {
 	public class StartTests
 	{

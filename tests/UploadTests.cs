@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
-namespace blocksum_tool.Tests
+namespace Tool.Tests
 {
 	/// <summary>
 	/// Run through stubs/run: the stand-in ranking server behind http_proxy, the stand-in browser on
@@ -24,7 +24,6 @@ namespace blocksum_tool.Tests
 		static string Opened(string log)
 		{
 			for (int i = 0; i < 100 && new FileInfo(log).Length == 0; i++) Thread.Sleep(100);
-			Thread.Sleep(200);
 			return File.ReadAllText(log);
 		}
 
