@@ -171,7 +171,12 @@ namespace blocksum_tool
 			//最高スコアファイル
 			string file_name = FormatBestFileName(new string(stat_data.best_replay_name));
 
-			replay_data = this.LoadReplayHeader(file_name);
+			try{
+				replay_data = this.LoadReplayHeader(file_name);
+			}catch(System.IO.EndOfStreamException exp){
+				System.Windows.Forms.MessageBox.Show(exp.Message);
+				return;
+			}
 			if(!CheckReplayHeader(replay_data, true)) return;
 
 			//POSTデータ作成
@@ -308,6 +313,9 @@ namespace blocksum_tool
 					//不正アップロード検知
 					}else if(!CheckOriginalKey()){
 						modeError = DataMode.AUTHER_ERROR;
+					// Recorded by another game version
+					}else if(new string(replay_data.game_version) != new string(Form1.accept_version)){
+						modeError = DataMode.VERSION_ERROR;
 					//条件外の場合
 					}else if(!CheckReplayHeader(replay_data)){
 						modeError = DataMode.OUT_OF_RANK;
@@ -668,8 +676,8 @@ namespace blocksum_tool
 			}
 		}
 		/// <summary>
-		/// Reads the 44-byte replay header in file order; any error is shown in a message box and
-		/// the partly filled header is returned.
+		/// Reads the 44-byte replay header in file order; a short file throws EndOfStreamException,
+		/// any other error is shown in a message box and the partly filled header is returned.
 		/// </summary>
 		private Form1.ReplayData LoadReplayHeader(string file_name)
 		{
@@ -694,6 +702,9 @@ namespace blocksum_tool
 				rd.max_combo = br.ReadInt32();
 				rd.level = br.ReadInt32();
 				rd.slow_rate = br.ReadInt32();
+			}catch(System.IO.EndOfStreamException){
+				// A short header is broken data; the callers handle it.
+				throw;
 			}catch(System.Exception exp){
 				System.Windows.Forms.MessageBox.Show(exp.Message);
 			}finally{
