@@ -157,10 +157,10 @@ namespace blocksum_tool
 		///アップロードボタンが押されたときの処理
 		private void button1_Click(object sender, System.EventArgs e)
 		{
-			SendTest2();
+			UploadHighScore();
 		}
 		//ランキングアップロード
-		public void SendTest2 ()
+		public void UploadHighScore()
 		{
 			//エンコード取得
 			System.Text.Encoding enc = System.Text.Encoding.GetEncoding("euc-jp");
@@ -300,65 +300,65 @@ namespace blocksum_tool
 		{
 			System.IO.FileStream fs = null;
 			System.IO.BinaryReader br = null;
-			Form1.DataMode modeError;
+			Form1.DataMode mode;
 			try{
 				//状態ファイルが無かった場合
 				if(stat_data.is_send == -1){
-					modeError = DataMode.NO_DATA;
+					mode = DataMode.NO_DATA;
 				}else{
 					replay_data = LoadReplayHeader(FormatBestFileName(new string(stat_data.best_replay_name)));
 					//最高レコードがない場合
 					if(replay_data.game_mode == (char)127){
-						modeError = DataMode.NO_DATA;
+						mode = DataMode.NO_DATA;
 					//不正アップロード検知
 					}else if(!CheckOriginalKey()){
-						modeError = DataMode.AUTHER_ERROR;
+						mode = DataMode.AUTHER_ERROR;
 					// Recorded by another game version
 					}else if(new string(replay_data.game_version) != new string(Form1.accept_version)){
-						modeError = DataMode.VERSION_ERROR;
+						mode = DataMode.VERSION_ERROR;
 					//条件外の場合
 					}else if(!CheckReplayHeader(replay_data)){
-						modeError = DataMode.OUT_OF_RANK;
+						mode = DataMode.OUT_OF_RANK;
 					//それ以外の場合
 					}else{
-						modeError = DataMode.OK;
+						mode = DataMode.OK;
 					}
 					//アップロード済みだった場合
 					if(stat_data.is_send == 1){
-						modeError = DataMode.ALREADY_UP;
+						mode = DataMode.ALREADY_UP;
 					}
 				}
 				
 			}catch(EndOfStreamException){
 				//データが壊れている
-				modeError = DataMode.OUT_OF_RANK;
+				mode = DataMode.OUT_OF_RANK;
 			}catch(IOException exp){
 				//ファイルが無い
-				modeError = DataMode.NO_DATA;
+				mode = DataMode.NO_DATA;
 				System.Windows.Forms.MessageBox.Show(exp.Message,"LoadScore");
 			}catch(System.Exception exp){
-				modeError = DataMode.NO_DATA;
+				mode = DataMode.NO_DATA;
 				System.Windows.Forms.MessageBox.Show(exp.Message,"LoadScore");
 			}finally{
 				if(fs != null) fs.Dispose();
 				if( br != null ) br.Close();
 			}
-			if(modeError == Form1.DataMode.OK){
+			if(mode == Form1.DataMode.OK){
 				button1.Enabled = true;
 				this.ShowReplayData();
-			}else if(modeError == Form1.DataMode.OUT_OF_RANK){
+			}else if(mode == Form1.DataMode.OUT_OF_RANK){
 				button1.Enabled = false;
 				label1.Text = "Your data not found.";
-			}else if(modeError == DataMode.ALREADY_UP){
+			}else if(mode == DataMode.ALREADY_UP){
 				button1.Enabled = false;
 				ShowReplayData();
-			}else if(modeError == DataMode.NO_DATA){
+			}else if(mode == DataMode.NO_DATA){
 				button1.Enabled = false;
 				label1.Text = "File not found.";
-			}else if(modeError == Form1.DataMode.AUTHER_ERROR){
+			}else if(mode == Form1.DataMode.AUTHER_ERROR){
 				button1.Enabled = false;
 				label1.Text = "Failed replay author check.";
-			}else if(modeError == Form1.DataMode.VERSION_ERROR){
+			}else if(mode == Form1.DataMode.VERSION_ERROR){
 				button1.Enabled = false;
 				label1.Text = "Ranking version error.";
 			}
