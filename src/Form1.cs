@@ -72,13 +72,13 @@ namespace blocksum_tool
 		//コンポーネント
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.GroupBox groupBox1;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Button buttonUpload;
+		private System.Windows.Forms.Label labelHighScore;
 		private System.Windows.Forms.GroupBox groupBox2;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.Button buttonViewRanking;
 		private System.Windows.Forms.GroupBox groupBox3;
 		private System.Windows.Forms.Button buttonToDefault;
-		private System.Windows.Forms.Button button3;
+		private System.Windows.Forms.Button buttonSave;
 		//設定ファイル名
 		private string config_file = "config.dat";
 		private System.Windows.Forms.CheckBox checkBoxDisableSE;
@@ -152,10 +152,10 @@ namespace blocksum_tool
 			//ランキングを読み込んでアップロード状態を構築
 			LoadHighScore();
 			//設定ファイル書き出しボタンは不能状態
-			button3.Enabled = false;
+			buttonSave.Enabled = false;
 		}
 		///アップロードボタンが押されたときの処理
-		private void button1_Click(object sender, System.EventArgs e)
+		private void buttonUpload_Click(object sender, System.EventArgs e)
 		{
 			UploadHighScore();
 		}
@@ -344,23 +344,23 @@ namespace blocksum_tool
 				if( br != null ) br.Close();
 			}
 			if(mode == Form1.DataMode.OK){
-				button1.Enabled = true;
+				buttonUpload.Enabled = true;
 				this.ShowReplayData();
 			}else if(mode == Form1.DataMode.OUT_OF_RANK){
-				button1.Enabled = false;
-				label1.Text = "Your data not found.";
+				buttonUpload.Enabled = false;
+				labelHighScore.Text = "Your data not found.";
 			}else if(mode == DataMode.ALREADY_UP){
-				button1.Enabled = false;
+				buttonUpload.Enabled = false;
 				ShowReplayData();
 			}else if(mode == DataMode.NO_DATA){
-				button1.Enabled = false;
-				label1.Text = "File not found.";
+				buttonUpload.Enabled = false;
+				labelHighScore.Text = "File not found.";
 			}else if(mode == Form1.DataMode.AUTHER_ERROR){
-				button1.Enabled = false;
-				label1.Text = "Failed replay author check.";
+				buttonUpload.Enabled = false;
+				labelHighScore.Text = "Failed replay author check.";
 			}else if(mode == Form1.DataMode.VERSION_ERROR){
-				button1.Enabled = false;
-				label1.Text = "Ranking version error.";
+				buttonUpload.Enabled = false;
+				labelHighScore.Text = "Ranking version error.";
 			}
 		}
 		/// <summary>
@@ -371,7 +371,7 @@ namespace blocksum_tool
 			// Strips the NUL padding from the fixed four-char name.
 			string score_name = new string(replay_data.score_name).Replace("\0", "");
 			// Slow rate is a fraction of 65536; for example 8192 is shown as 12.50%.
-			label1.Text = "Score Name：" + score_name + "\nScore：" + replay_data.score + "\nLevel：" + replay_data.level + "\nSlow Rate：" + string.Format("{0,5:F}", (double)this.replay_data.slow_rate/(double)Form1.slow_rate_base*100) + "%";
+			labelHighScore.Text = "Score Name：" + score_name + "\nScore：" + replay_data.score + "\nLevel：" + replay_data.level + "\nSlow Rate：" + string.Format("{0,5:F}", (double)this.replay_data.slow_rate/(double)Form1.slow_rate_base*100) + "%";
 		}
 		//コンパイル密約キー
 		private bool CheckOriginalKey()
@@ -603,7 +603,7 @@ namespace blocksum_tool
 				// After a save, closing no longer asks and the save button is disabled until
 				// another checkbox changes.
 				is_config_changed = false;
-				button3.Enabled = false;
+				buttonSave.Enabled = false;
 			}catch(System.Exception exp){
 				System.Windows.Forms.MessageBox.Show(exp.Message);
 			}finally{
@@ -714,7 +714,7 @@ namespace blocksum_tool
 			return rd;
 		}
 		// ランキングを見る
-		private void button2_Click(object sender, System.EventArgs e)
+		private void buttonViewRanking_Click(object sender, System.EventArgs e)
 		{
 			Form1.OpenRanking();
 		}
@@ -791,7 +791,7 @@ namespace blocksum_tool
 			this.is_config_changed = true;
 		}
 		// 設定を保存する
-		private void button3_Click(object sender, System.EventArgs e)
+		private void buttonSave_Click(object sender, System.EventArgs e)
 		{
 			this.SaveConfig();
 		}
@@ -801,7 +801,7 @@ namespace blocksum_tool
 		private void checkBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			this.is_config_changed = true;
-			button3.Enabled = true;
+			buttonSave.Enabled = true;
 		}
 		private void Form1_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
@@ -837,14 +837,14 @@ namespace blocksum_tool
 		private void InitializeComponent()
 		{
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
-			this.label1 = new System.Windows.Forms.Label();
-			this.button1 = new System.Windows.Forms.Button();
+			this.labelHighScore = new System.Windows.Forms.Label();
+			this.buttonUpload = new System.Windows.Forms.Button();
 			this.groupBox2 = new System.Windows.Forms.GroupBox();
-			this.button2 = new System.Windows.Forms.Button();
+			this.buttonViewRanking = new System.Windows.Forms.Button();
 			this.groupBox3 = new System.Windows.Forms.GroupBox();
 			this.label4 = new System.Windows.Forms.Label();
 			this.checkBoxDisableVsync = new System.Windows.Forms.CheckBox();
-			this.button3 = new System.Windows.Forms.Button();
+			this.buttonSave = new System.Windows.Forms.Button();
 			this.buttonToDefault = new System.Windows.Forms.Button();
 			this.checkBoxDisableSE = new System.Windows.Forms.CheckBox();
 			this.checkBoxDisableBGM = new System.Windows.Forms.CheckBox();
@@ -861,8 +861,8 @@ namespace blocksum_tool
 			// 
 			// groupBox1
 			// 
-			this.groupBox1.Controls.Add(this.label1);
-			this.groupBox1.Controls.Add(this.button1);
+			this.groupBox1.Controls.Add(this.labelHighScore);
+			this.groupBox1.Controls.Add(this.buttonUpload);
 			this.groupBox1.Location = new System.Drawing.Point(12, 12);
 			this.groupBox1.Name = "groupBox1";
 			this.groupBox1.Size = new System.Drawing.Size(270, 84);
@@ -870,28 +870,28 @@ namespace blocksum_tool
 			this.groupBox1.TabStop = false;
 			this.groupBox1.Text = "Regist high score";
 			// 
-			// label1
+			// labelHighScore
 			// 
-			this.label1.Location = new System.Drawing.Point(6, 15);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(151, 63);
-			this.label1.TabIndex = 1;
-			this.label1.Text = "Now Loading";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+			this.labelHighScore.Location = new System.Drawing.Point(6, 15);
+			this.labelHighScore.Name = "labelHighScore";
+			this.labelHighScore.Size = new System.Drawing.Size(151, 63);
+			this.labelHighScore.TabIndex = 1;
+			this.labelHighScore.Text = "Now Loading";
+			this.labelHighScore.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
-			// button1
+			// buttonUpload
 			// 
-			this.button1.Location = new System.Drawing.Point(168, 48);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(96, 30);
-			this.button1.TabIndex = 0;
-			this.button1.Text = "Upload";
-			this.button1.UseVisualStyleBackColor = true;
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.buttonUpload.Location = new System.Drawing.Point(168, 48);
+			this.buttonUpload.Name = "buttonUpload";
+			this.buttonUpload.Size = new System.Drawing.Size(96, 30);
+			this.buttonUpload.TabIndex = 0;
+			this.buttonUpload.Text = "Upload";
+			this.buttonUpload.UseVisualStyleBackColor = true;
+			this.buttonUpload.Click += new System.EventHandler(this.buttonUpload_Click);
 			// 
 			// groupBox2
 			// 
-			this.groupBox2.Controls.Add(this.button2);
+			this.groupBox2.Controls.Add(this.buttonViewRanking);
 			this.groupBox2.Location = new System.Drawing.Point(12, 102);
 			this.groupBox2.Name = "groupBox2";
 			this.groupBox2.Size = new System.Drawing.Size(270, 49);
@@ -899,21 +899,21 @@ namespace blocksum_tool
 			this.groupBox2.TabStop = false;
 			this.groupBox2.Text = "View ranking";
 			// 
-			// button2
+			// buttonViewRanking
 			// 
-			this.button2.Location = new System.Drawing.Point(96, 13);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(168, 30);
-			this.button2.TabIndex = 0;
-			this.button2.Text = "View ranking by web browser";
-			this.button2.UseVisualStyleBackColor = true;
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.buttonViewRanking.Location = new System.Drawing.Point(96, 13);
+			this.buttonViewRanking.Name = "buttonViewRanking";
+			this.buttonViewRanking.Size = new System.Drawing.Size(168, 30);
+			this.buttonViewRanking.TabIndex = 0;
+			this.buttonViewRanking.Text = "View ranking by web browser";
+			this.buttonViewRanking.UseVisualStyleBackColor = true;
+			this.buttonViewRanking.Click += new System.EventHandler(this.buttonViewRanking_Click);
 			// 
 			// groupBox3
 			// 
 			this.groupBox3.Controls.Add(this.label4);
 			this.groupBox3.Controls.Add(this.checkBoxDisableVsync);
-			this.groupBox3.Controls.Add(this.button3);
+			this.groupBox3.Controls.Add(this.buttonSave);
 			this.groupBox3.Controls.Add(this.buttonToDefault);
 			this.groupBox3.Controls.Add(this.checkBoxDisableSE);
 			this.groupBox3.Controls.Add(this.checkBoxDisableBGM);
@@ -950,15 +950,15 @@ namespace blocksum_tool
 			this.checkBoxDisableVsync.UseVisualStyleBackColor = true;
 			this.checkBoxDisableVsync.CheckedChanged += new System.EventHandler(this.checkBox_CheckedChanged);
 			// 
-			// button3
+			// buttonSave
 			// 
-			this.button3.Location = new System.Drawing.Point(163, 228);
-			this.button3.Name = "button3";
-			this.button3.Size = new System.Drawing.Size(101, 23);
-			this.button3.TabIndex = 9;
-			this.button3.Text = "Save changes";
-			this.button3.UseVisualStyleBackColor = true;
-			this.button3.Click += new System.EventHandler(this.button3_Click);
+			this.buttonSave.Location = new System.Drawing.Point(163, 228);
+			this.buttonSave.Name = "buttonSave";
+			this.buttonSave.Size = new System.Drawing.Size(101, 23);
+			this.buttonSave.TabIndex = 9;
+			this.buttonSave.Text = "Save changes";
+			this.buttonSave.UseVisualStyleBackColor = true;
+			this.buttonSave.Click += new System.EventHandler(this.buttonSave_Click);
 			// 
 			// buttonToDefault
 			// 

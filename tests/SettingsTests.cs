@@ -16,7 +16,7 @@ namespace Tool.Tests
 				File.WriteAllBytes("config.dat", Game.Config("checkBoxDisableSE", "checkBoxDisableBG"));
 				using (var boxes = new Boxes())
 				using (var form = FormExtensions.Open()) {
-					var save = form.Get<Button>("button3");
+					var save = form.Get<Button>("buttonSave");
 					form.Get<CheckBox>("checkBoxFullscreen").Checked = true;
 					form.Get<CheckBox>("checkBoxDisableNet").Checked = true;
 					form.Get<CheckBox>("checkBoxDisableVsync").Checked = true;
@@ -40,7 +40,7 @@ namespace Tool.Tests
 				using (var form = FormExtensions.Open()) {
 					Assert.Contains("Config file not found.", boxes.Texts);
 					form.Get<CheckBox>("checkBoxLoadBGM").Checked = true;
-					form.Get<Button>("button3").PerformClick();
+					form.Get<Button>("buttonSave").PerformClick();
 				}
 				Assert.Equal(264, new FileInfo("config.dat").Length);
 				boxes.Texts.Clear();
@@ -64,11 +64,11 @@ namespace Tool.Tests
 					var toDefault = form.Get<Button>("buttonToDefault");
 					toDefault.PerformClick();
 					Assert.True(form.Get<CheckBox>("checkBoxFullscreen").Checked && form.Get<CheckBox>("checkBoxDisableSE").Checked);
-					Assert.False(form.Get<Button>("button3").Enabled);
+					Assert.False(form.Get<Button>("buttonSave").Enabled);
 					toDefault.PerformClick();
 					Assert.Equal(new[] { "Set default settings. OK?", "Set default settings. OK?" }, boxes.Texts);
 					Assert.DoesNotContain(Game.Flags, flag => form.Get<CheckBox>(flag.box).Checked);
-					form.Get<Button>("button3").PerformClick();
+					form.Get<Button>("buttonSave").PerformClick();
 				}
 				// Effect level 256, the name cleared, then from show_fps to show_tutorial.
 				byte[] expected = Game.Config();

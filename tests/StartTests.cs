@@ -15,9 +15,9 @@ namespace Tool.Tests
 				game.Write();
 				using (var boxes = new Boxes())
 				using (var form = FormExtensions.Open()) {
-					Assert.Equal("Score Name：ABC\nScore：1000\nLevel：5\nSlow Rate：12.50%", form.Get<Label>("label1").Text);
-					Assert.True(form.Get<Button>("button1").Enabled);
-					Assert.False(form.Get<Button>("button3").Enabled);
+					Assert.Equal("Score Name：ABC\nScore：1000\nLevel：5\nSlow Rate：12.50%", form.Get<Label>("labelHighScore").Text);
+					Assert.True(form.Get<Button>("buttonUpload").Enabled);
+					Assert.False(form.Get<Button>("buttonSave").Enabled);
 					foreach (var flag in Game.Flags) {
 						Assert.Equal(ticked.Contains(flag.box), form.Get<CheckBox>(flag.box).Checked);
 					}
@@ -41,8 +41,8 @@ namespace Tool.Tests
 				if (state == "no stat") System.IO.File.Delete("stat.dat");
 				using (var boxes = new Boxes())
 				using (var form = FormExtensions.Open()) {
-					Assert.Equal(label, form.Get<Label>("label1").Text);
-					Assert.False(form.Get<Button>("button1").Enabled);
+					Assert.Equal(label, form.Get<Label>("labelHighScore").Text);
+					Assert.False(form.Get<Button>("buttonUpload").Enabled);
 					Assert.Equal(state == "no stat" ? new[] { "Stat file not found." } : new string[0], boxes.Texts);
 				}
 			}

@@ -36,14 +36,14 @@ namespace Tool.Tests
 				File.WriteAllBytes("config.dat", Game.Config());
 				game.Write(score: 1000000000);
 				using (var form = FormExtensions.Open()) {
-					form.Get<Button>("button1").PerformClick();
+					form.Get<Button>("buttonUpload").PerformClick();
 					Assert.Matches(@"^You marked rank 1\. \(total [1-9][0-9]* records\)\.$", boxes.Texts[0]);
 					Assert.Equal("View ranking?", boxes.Texts[1]);
 					byte[] stat = File.ReadAllBytes("stat.dat");
 					Assert.Matches("^[0-9a-f]{32}$", Encoding.ASCII.GetString(stat, 40, 32));
 					Assert.Equal(1, BitConverter.ToInt32(stat, 72));
-					Assert.False(form.Get<Button>("button1").Enabled);
-					Assert.StartsWith("Score Name：ABC\nScore：1000000000\n", form.Get<Label>("label1").Text);
+					Assert.False(form.Get<Button>("buttonUpload").Enabled);
+					Assert.StartsWith("Score Name：ABC\nScore：1000000000\n", form.Get<Label>("labelHighScore").Text);
 				}
 				Assert.Matches(@"^open http://\S+/index_en\.php\n(.*\n)*1\. ABC 1000000000 ", Opened(log));
 
@@ -56,7 +56,7 @@ namespace Tool.Tests
 					byte[] stat = File.ReadAllBytes("stat.dat");
 					boxes.Texts.Clear();
 					using (var form = FormExtensions.Open()) {
-						form.Get<Button>("button1").PerformClick();
+						form.Get<Button>("buttonUpload").PerformClick();
 					}
 					Assert.Equal(new[] { "This replay is already registered." }, boxes.Texts);
 					Assert.Equal(stat, File.ReadAllBytes("stat.dat"));
@@ -76,7 +76,7 @@ namespace Tool.Tests
 					IWebProxy proxy = WebRequest.DefaultWebProxy;
 					WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
 					try {
-						form.Get<Button>("button1").PerformClick();
+						form.Get<Button>("buttonUpload").PerformClick();
 					} finally {
 						WebRequest.DefaultWebProxy = proxy;
 					}
@@ -86,7 +86,7 @@ namespace Tool.Tests
 					// The best replay turned too slow after the start.
 					game.Write(slowRate: 8193);
 					boxes.Texts.Clear();
-					form.Get<Button>("button1").PerformClick();
+					form.Get<Button>("buttonUpload").PerformClick();
 					Assert.Equal(new[] { "Too slow frame rate." }, boxes.Texts);
 					Assert.Equal(stat, File.ReadAllBytes("stat.dat"));
 				}
@@ -102,7 +102,7 @@ namespace Tool.Tests
 				File.WriteAllBytes("config.dat", Game.Config());
 				game.Write();
 				using (var form = FormExtensions.Open()) {
-					form.Get<Button>("button2").PerformClick();
+					form.Get<Button>("buttonViewRanking").PerformClick();
 				}
 				Assert.Matches(@"^open http://\S+/index_en\.php\nRanking\n", Opened(log));
 				Assert.Empty(boxes.Texts);
