@@ -57,7 +57,7 @@ namespace blocksum_tool
 		}
 		private ConfigData config_data;
 		//合致するリプレイバージョン
-		private static uint accept_replay_version = (uint)6;
+		private static uint accept_replay_version = 6;
 		//ゲーム速度基準値
 		private static int slow_rate_base = 65536;
 		//ゲーム速度のボーダーライン
@@ -203,8 +203,7 @@ namespace blocksum_tool
 			}
 			//アップロード成功
 			if(ret.StartsWith("OK")){
-				string[] sep_ret = ret.Split(new string[]{"\n"}, 5, StringSplitOptions.None);
-				ok_code = sep_ret;
+				ok_code = ret.Split(new string[]{"\n"}, 5, StringSplitOptions.None);
 				
 				//ランキングNoを取り出す
 				int rank_no = 0;
@@ -289,8 +288,7 @@ namespace blocksum_tool
 			// Replay names are fixed 16-char fields padded with NUL; the name is cut at the first
 			// NUL, so "abc" becomes "replay/system/best_abc.dat".
 			int i = filename.IndexOf("\0");
-			string fileName = "replay/system/best_" + filename.Substring(0, i) + ".dat";
-			return fileName;
+			return "replay/system/best_" + filename.Substring(0, i) + ".dat";
 		}
 		
 		/// <summary>
@@ -298,8 +296,6 @@ namespace blocksum_tool
 		/// </summary>
 		public void LoadHighScore()
 		{
-			System.IO.FileStream fs = null;
-			System.IO.BinaryReader br = null;
 			Form1.DataMode mode;
 			try{
 				//状態ファイルが無かった場合
@@ -339,9 +335,6 @@ namespace blocksum_tool
 			}catch(System.Exception exp){
 				mode = DataMode.NO_DATA;
 				System.Windows.Forms.MessageBox.Show(exp.Message,"LoadScore");
-			}finally{
-				if(fs != null) fs.Dispose();
-				if( br != null ) br.Close();
 			}
 			if(mode == Form1.DataMode.OK){
 				buttonUpload.Enabled = true;
@@ -371,7 +364,7 @@ namespace blocksum_tool
 			// Strips the NUL padding from the fixed four-char name.
 			string score_name = new string(replay_data.score_name).Replace("\0", "");
 			// Slow rate is a fraction of 65536; for example 8192 is shown as 12.50%.
-			labelHighScore.Text = "Score Name：" + score_name + "\nScore：" + replay_data.score + "\nLevel：" + replay_data.level + "\nSlow Rate：" + string.Format("{0,5:F}", (double)this.replay_data.slow_rate/(double)Form1.slow_rate_base*100) + "%";
+			labelHighScore.Text = "Score Name：" + score_name + "\nScore：" + replay_data.score + "\nLevel：" + replay_data.level + "\nSlow Rate：" + string.Format("{0,5:F}", (double)this.replay_data.slow_rate/Form1.slow_rate_base*100) + "%";
 		}
 		//コンパイル密約キー
 		private bool CheckOriginalKey()
@@ -568,8 +561,7 @@ namespace blocksum_tool
 				bw.Write(config_data.config_file_version);
 				bw.Write(config_data.dummy);
 				bw.Write(config_data.config_version);
-				Char terminator = (char)0;
-				bw.Write(terminator);
+				bw.Write((char)0);
 				bw.Write(config_data.effect_level);
 				// Exactly four name chars, matching the four read in LoadConfig.
 				bw.Write(config_data.score_name, 0, 4);
